@@ -54,11 +54,13 @@ namespace HEPlugin
 
             map = new Map();
             map.Open(filename, true, true, false, false, false);
+            opened = true;
         }
 
         public void CloseMap()
         {
             map.Close();
+            opened = false;
         }
 
         /// <summary>
@@ -199,7 +201,7 @@ namespace HEPlugin
                 }
             }
 
-            catch { StatusLbl.Text = "Unknow Error!"; return; }
+            catch { StatusLbl.Text = "Unknown Error!"; return; }
 
             StatusLbl.Text = "Done!";
         }
