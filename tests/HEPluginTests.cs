@@ -76,12 +76,6 @@ namespace HEPlugin.Tests
             return plugin.Controls.Find("StatusLbl", true)[0].Text;
         }
 
-        byte[] MapBytes()
-        {
-            plugin.CloseMap();
-            return File.ReadAllBytes(mapFile);
-        }
-
         [Fact]
         public void MapOpensLoadsTagsAndCloses()
         {
@@ -115,7 +109,8 @@ namespace HEPlugin.Tests
             File.WriteAllBytes(metaFile, meta);
             Assert.Equal("Done!", Click("Inject", metaFile));
             Array.Copy(meta, 0, before, tagMetaAt, meta.Length);
-            Assert.Equal(before, MapBytes());
+            plugin.CloseMap();
+            Assert.Equal(before, File.ReadAllBytes(mapFile));
         }
     }
 }
