@@ -189,10 +189,9 @@ namespace HEPlugin
 
                 if (savebox.FileName != "")
                 {
-                    string s = savebox.FileName.ToString();
                     // The meta is read from the open map stream. SecondaryMagic is passed along
                     // with the tag's MetaOffset.
-                    tag.SaveMeta(map.stream, s, map.SecondaryMagic, tag.MetaOffset); 
+                    tag.SaveMeta(map.stream, savebox.FileName, map.SecondaryMagic, tag.MetaOffset); 
                 }
                 else
                 {
@@ -222,10 +221,9 @@ namespace HEPlugin
 
                 if (openbox.FileName != "")
                 {
-                    string st = openbox.FileName.ToString();
                     // OpenOrCreate opens the chosen file for reading the meta from it. A path that
                     // does not exist becomes a new empty file.
-                    using (FileStream sw = new FileStream(st, FileMode.OpenOrCreate))
+                    using (FileStream sw = new FileStream(openbox.FileName, FileMode.OpenOrCreate))
                     {
                         tag.InjectMeta(map.stream, sw, map.SecondaryMagic);
                         sw.Close();
