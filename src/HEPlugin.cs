@@ -223,10 +223,10 @@ namespace HEPlugin
                 {
                     // OpenOrCreate opens the chosen file for reading the meta from it. A path that
                     // does not exist becomes a new empty file.
-                    using (FileStream sw = new FileStream(openbox.FileName, FileMode.OpenOrCreate))
+                    using (FileStream metaFile = new FileStream(openbox.FileName, FileMode.OpenOrCreate))
                     {
-                        tag.InjectMeta(map.stream, sw, map.SecondaryMagic);
-                        sw.Close();
+                        tag.InjectMeta(map.stream, metaFile, map.SecondaryMagic);
+                        metaFile.Close();
                     }
                 }
 
