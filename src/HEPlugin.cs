@@ -81,7 +81,7 @@ namespace HEPlugin
             return pluginAuthor;
         }
 
-        #region Vislual Designer
+        #region Visual Designer
         private System.Windows.Forms.OpenFileDialog openbox;
         private System.Windows.Forms.SaveFileDialog savebox;
         private System.Windows.Forms.GroupBox Box1;
